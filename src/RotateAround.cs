@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Both Unity callbacks are empty, so this component does nothing.
+/// </summary>
+public class RotateAround : MonoBehaviour
+{
+
+	void Start ()
+	{
+	
+	}
+	
+	void Update ()
+	{
+	}
+}
