@@ -64,6 +64,18 @@ public class ActiveTutorial {
 		lastButtonPressed = buttonPressed;
 	}
 
+	public void SetCrtBox(int boxIdx) {
+
+		if (boxIdx >= SequenceBoxes.Length)
+			return;
+		if (crtBoxIdx >= 0)
+			SequenceBoxes[crtBoxIdx].MessageBox.SetActive(false);
+		crtBoxIdx = boxIdx;
+		crtBoxOn = false;
+		timeWaitEnter = 0;
+		timeWaitExit = 0;
+	}
+
 	public void ReceiveCheckpointChange(int newCheckpoint) {
 		checkpoint = newCheckpoint;
 	}

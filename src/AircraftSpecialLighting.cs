@@ -87,7 +87,7 @@ public class AircraftSpecialLighting : MonoBehaviour {
 			if (entranceOrExitPoint == 0) {
 				// CheckInside writes dimPointIndex even when already in this tunnel; the identity
 				// check stops a repeated enter message.
-				if (tunnel.CheckInside(other, this.transform, out dimPointIndex) && insideTunnelCave != tunnel) {
+				if (tunnel.CheckInside(other, this.transform, ref dimPointIndex) && insideTunnelCave != tunnel) {
 					insideTunnelCave = tunnel;
 					foreach (Useful.EventReceivers t in TunnelEventReceivers)
 						t.SendMessage(true, gameObject);

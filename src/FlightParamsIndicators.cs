@@ -41,6 +41,10 @@ public class FlightParamsIndicators : MonoBehaviour
 	[HideInInspector] public ActiveTutorial TutorialDesktop;
 	[HideInInspector] public ActiveTutorial TutorialMobiles;
 
+	public ActiveTutorial CrtTutorial {
+		get { return Useful.UseTouchControls ? TutorialMobiles : TutorialDesktop; }
+	}
+
 	private AircraftController aircraft;
 	private float messageTimer;
 	private float warningMessageTimer;
@@ -117,6 +121,7 @@ public class FlightParamsIndicators : MonoBehaviour
 
 	public void NewCheckpoint (bool collected, int newCheckpoint, Transform newCheckpointPos, int remainingCheckpoints = -1)
 	{
+		CrtTutorial.ReceiveCheckpointChange (newCheckpoint);
 		// Values below -1 mean the route is over, so the landing or crash result replaces the
 		// checkpoint text.
 		if (newCheckpoint >= -1) {
@@ -155,6 +160,13 @@ public class FlightParamsIndicators : MonoBehaviour
 
 	public void ProcessTutorialButton (object continueButtonPressed)
 	{
+		// Skip passes null and ends the tutorial.
+		if (continueButtonPressed == null) {
+			Tutorial.instance.DisableTutorial ();
+		}
+		else {
+			CrtTutorial.ReceiveBoxButtonPress (continueButtonPressed as GameObject);
+		}
 	}
 
 	void Update()

@@ -920,8 +920,8 @@ public class MenusManager : MonoBehaviour
 
     void OnContinue()
     {
-        OpenRouteBriefingMenu(routesManager.IdxCrtRoute + 1, true);
         Tutorial.LevelNumber = routesManager.IdxCrtRoute+1;
+        OpenRouteBriefingMenu(routesManager.IdxCrtRoute + 1, true);
         ClickButtonSound();
     }
 

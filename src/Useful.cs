@@ -285,7 +285,7 @@ public static class Useful
 	/// <summary>
 	/// A purely vertical input becomes zero, and normalizing zero keeps it zero.
 	/// </summary>
-	public static Vector3 GetPlanarVector(Vector3 vector, bool normalize = false)
+	public static Vector3 GetPlanarVector(this Vector3 vector, bool normalize = false)
 	{
 		vector.y = 0;
 	    if (normalize)
