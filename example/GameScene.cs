@@ -205,7 +205,7 @@ public class GameScene
         tw.ShadowOnWater = Rend(Obj("ShadowOnWater", WaterPlane.transform), Mat("ShadowOnWater"));
         tw.Clouds = new[] { Obj("Clouds", w).AddComponent<ParticleSystem>(), Obj("StormClouds", w).AddComponent<ParticleSystem>() };
         tw.Rain = Obj("Rain", w).AddComponent<ParticleSystem>();
-        tw.RainSheets = Obj("RainSheets", w).AddComponent<ParticleSystem>();
+        tw.RainSheets = Obj("RainSheets", tw.Rain.transform).AddComponent<ParticleSystem>();
         tw.Snow = Obj("Snow", w).AddComponent<ParticleSystem>();
         tw.Lightning = Obj("Lightning", w).AddComponent<ParticleSystem>();
         tw.RainSoundClip = Clip("Rain", 10f);

@@ -214,9 +214,10 @@ namespace UnityEngine
         public int particleCount { get { return particles.Length; } }
 
         public void Simulate(float t, bool withChildren, bool restart) { }
-        public void Play(bool withChildren) { isPlaying = true; }
-        public void Stop(bool withChildren) { isPlaying = false; }
-        public void Clear(bool withChildren) { particles = new Particle[0]; }
+        public void Play(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.isPlaying = true; }
+        public void Stop(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.isPlaying = false; }
+        public void Clear(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.particles = new Particle[0]; }
+        ParticleSystem[] Systems(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }; }
 
         public int GetParticles(Particle[] buffer)
         {
