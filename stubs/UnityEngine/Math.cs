@@ -18,8 +18,6 @@ public struct Vector2
     public float magnitude => MathF.Sqrt(sqrMagnitude);
     public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
-    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static float Angle(Vector2 from, Vector2 to) => Vector3.Angle(from, to);
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
@@ -51,7 +49,6 @@ public struct Vector3
     public static Vector3 forward => new(0f, 0f, 1f);
     public static Vector3 back => new(0f, 0f, -1f);
     public static Vector3 right => new(1f, 0f, 0f);
-    public static Vector3 left => new(-1f, 0f, 0f);
 
     public float this[int i]
     {
@@ -68,7 +65,6 @@ public struct Vector3
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
-    public static float Magnitude(Vector3 v) => v.magnitude;
     public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
     public static Vector3 Min(Vector3 a, Vector3 b) => new(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
@@ -100,14 +96,6 @@ public struct Vector3
 
     public static Vector3 Project(Vector3 v, Vector3 n) => Dot(n, n) < float.Epsilon ? zero : n * (Dot(v, n) / Dot(n, n));
     public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal) => v - Project(v, planeNormal);
-
-    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta)
-    {
-        Vector3 d = target - current;
-        float m = d.magnitude;
-        return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
-    }
-    public static Vector3 ClampMagnitude(Vector3 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -185,23 +173,6 @@ public struct Quaternion
 
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-    {
-        t = Mathf.Clamp01(t);
-        float d = Dot(a, b), sg = d < 0f ? -1f : 1f, wa = 1f - t, wb = t;
-        d *= sg;
-        if (d < 0.9995f)
-        {
-            float th = MathF.Acos(d), s = MathF.Sin(th);
-            wa = MathF.Sin((1f - t) * th) / s;
-            wb = MathF.Sin(t * th) / s;
-        }
-        wb *= sg;
-        var q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-        float m = MathF.Sqrt(Dot(q, q));
-        return new(q.x / m, q.y / m, q.z / m, q.w / m);
-    }
-
     public static float Angle(Quaternion a, Quaternion b)
     {
         float d = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
@@ -237,13 +208,9 @@ public struct Color
 
     public static Color white => new(1f, 1f, 1f);
     public static Color black => new(0f, 0f, 0f);
-    public static Color red => new(1f, 0f, 0f);
-    public static Color green => new(0f, 1f, 0f);
     public static Color blue => new(0f, 0f, 1f);
     public static Color cyan => new(0f, 1f, 1f);
-    public static Color yellow => new(1f, 0.92156863f, 0.015686275f);
     public static Color gray => new(0.5f, 0.5f, 0.5f);
-    public static Color clear => new(0f, 0f, 0f, 0f);
 
     public static Color Lerp(Color a, Color b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static Color operator *(Color c, float d) => new(c.r * d, c.g * d, c.b * d, c.a * d);
@@ -269,14 +236,7 @@ public struct Bounds
     public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
     void SetMinMax(Vector3 lo, Vector3 hi) { extents = (hi - lo) * 0.5f; center = lo + extents; }
 
-    public bool Contains(Vector3 p) => SqrDistance(p) == 0f;
     public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
-
-    public bool Intersects(Bounds o)
-    {
-        Vector3 lo = min, hi = max, olo = o.min, ohi = o.max;
-        return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-    }
 
     public float SqrDistance(Vector3 p) => Vector3.Max(Vector3.Max(min - p, Vector3.zero), p - max).sqrMagnitude;
 }
@@ -290,7 +250,6 @@ public static class Mathf
     public static float Cos(float f) => MathF.Cos(f);
     public static float Tan(float f) => MathF.Tan(f);
     public static float Asin(float f) => MathF.Asin(f);
-    public static float Acos(float f) => MathF.Acos(f);
     public static float Atan(float f) => MathF.Atan(f);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
@@ -303,31 +262,15 @@ public static class Mathf
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Max(params float[] v) { float m = v.Length > 0 ? v[0] : 0f; foreach (var f in v) m = f > m ? f : m; return m; }
     public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Exp(float p) => MathF.Exp(p);
-    public static float Log(float f) => MathF.Log(f);
     public static float Floor(float f) => MathF.Floor(f);
-    public static float Ceil(float f) => MathF.Ceiling(f);
-    public static float Round(float f) => MathF.Round(f);
-    public static int FloorToInt(float f) => (int)MathF.Floor(f);
-    public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
     public static int RoundToInt(float f) => (int)Math.Round(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
     public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
     public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
-    public static float MoveTowards(float cur, float target, float maxDelta) =>
-        Abs(target - cur) <= maxDelta ? target : cur + Sign(target - cur) * maxDelta;
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
     public static float DeltaAngle(float cur, float target) { float d = Repeat(target - cur, 360f); return d > 180f ? d - 360f : d; }
-    public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-    public static float SmoothStep(float from, float to, float t)
-    {
-        t = Clamp01(t);
-        t = t * t * (3f - 2f * t);
-        return to * t + from * (1f - t);
-    }
 }

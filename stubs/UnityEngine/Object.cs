@@ -197,7 +197,6 @@ namespace UnityEngine
             if (routine.MoveNext()) Engine.routines.Add(co);
             return co;
         }
-        public void StopAllCoroutines() { Engine.routines.RemoveAll(co => co.Owner == this); }
     }
 
     public sealed class Transform : Component, IEnumerable
@@ -262,8 +261,6 @@ namespace UnityEngine
             return new Vector3(Div(p.x, localScl.x), Div(p.y, localScl.y), Div(p.z, localScl.z));
         }
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
         public void LookAt(Transform target) { LookAt(target.position); }
         public void LookAt(Vector3 worldPosition)
@@ -272,8 +269,6 @@ namespace UnityEngine
             if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, Vector3.up);
         }
 
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
         public Transform Find(string name) { return FindChild(name); }
         public Transform FindChild(string name)
         {
