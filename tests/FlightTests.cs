@@ -117,13 +117,13 @@ public class FlightTests : GameTest
         Assert.Equal("Crashed! The touchdown was too hard.", Aircraft.Crashed);
 
         // A landing banked in the flare.
-        Build();
+        Load();
         Do(Session("route1.txt")[..29]);
         Do("hold RightArrow", "wait 0.3", "release RightArrow");
         Assert.True(WaitFor("Title: Route 01 Summary", 30f));
         Assert.Equal("Crashed! The wings were not level on touchdown.", Aircraft.Crashed);
 
-        Build();
+        Load();
         StartRoute1AndTakeOff();
         Do("hold UpArrow", "wait 0.4", "release UpArrow");
         Aircraft.transform.position = new Vector3(-700f, 60f, 900f);
@@ -140,13 +140,6 @@ public class FlightTests : GameTest
         return false;
     }
 
-    void Build()
-    {
-        PlayerPrefs.DeleteAll();
-        GameScene.Build();
-        Host.Execute("wait 0.02");
-    }
-
     [Fact]
     public void WarningsShowOnTheHudWhenTheyBegin()
     {
@@ -156,7 +149,7 @@ public class FlightTests : GameTest
         Assert.Contains("Stall: STALL", Host.Describe());
         Do("release S");
 
-        Build();
+        Load();
         StartRoute1AndTakeOff();
         Aircraft.transform.position = new Vector3(0f, 600f, 300f);
         Do("hold UpArrow", "wait 1.5", "release UpArrow");

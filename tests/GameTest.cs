@@ -15,12 +15,19 @@ public abstract class GameTest
 
     protected GameTest(NetworkReachability reachability, Action beforeLoad = null)
     {
+        Application.internetReachability = reachability;
+        Scene = Load(beforeLoad);
+    }
+
+    // Loads the scene afresh, as on a new install, and runs its first frame.
+    protected static GameScene Load(Action beforeLoad = null)
+    {
         PlayerPrefs.DeleteAll();
         Tutorial.LevelNumber = 0;
-        Application.internetReachability = reachability;
         if (beforeLoad != null) beforeLoad();
-        Scene = GameScene.Build();
+        GameScene scene = GameScene.Build();
         Host.Execute("wait 0.02");
+        return scene;
     }
 
     // Runs the commands and returns the last screen.
