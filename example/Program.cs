@@ -19,7 +19,7 @@ static class Program
             }
             catch (ArgumentException e)
             {
-                Console.WriteLine("! " + e.Message);
+                Console.WriteLine("error: " + e.Message);
             }
         }
         return 0;
