@@ -91,12 +91,10 @@ namespace UnityEngine
                 DestroyNow(obj);
             }
             foreach (Camera cam in Camera.allCameras)
+            {
                 foreach (Component c in cam.gameObject.components.ToArray())
                     if (c is MonoBehaviour && IsLive((MonoBehaviour)c) && ((MonoBehaviour)c).started) Call(c, "OnPreCull");
-            foreach (GameObject go in objects.ToArray())
-            {
-                Camera cam = go.GetComponent<Camera>();
-                if (cam != null) cam.lastPosition = go.transform.position;
+                cam.lastPosition = cam.transform.position;
             }
             Input.EndFrame();
         }
