@@ -79,7 +79,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
         public static void Add(string path, Object asset) { assets[path] = asset; }
-        public static void Clear() { assets.Clear(); }
         public static Object Load(string path) { Object o; return assets.TryGetValue(path, out o) ? o : null; }
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
     }
