@@ -159,6 +159,7 @@ public class AdManager : MonoBehaviour {
             adAnalytics.InterstitialShown("Free flight");
         }
         Debug.Log("Dismissed Interstitial");
+        recievedAd = false; // a dismissed ad is used up
         // Hands control back to the game before requesting the next interstitial.
         if (callbackMethod != null)
         {

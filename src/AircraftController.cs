@@ -189,6 +189,7 @@ public class AircraftController : MonoBehaviour
 		transform.position = position;
 		ForwardSpeed = 0f;
 		velocity = Vector3.zero;
+		IsAirborne = false;
 		IsStalling = false;
 	}
 

@@ -809,6 +809,7 @@ public class MenusManager : MonoBehaviour
         if (!PlayerPrefs.HasKey(playerPrefsKey) && !AllLevelsUnlocked)
         {
             PlayerPrefs.SetInt(playerPrefsKey, 0);
+            Tutorial.LevelNumber = 0;
             OpenRouteBriefingMenu(0, true);
         }
         else

@@ -319,14 +319,13 @@ public class TimeWeatherManager : MonoBehaviour
             {
                 if (!pSys.gameObject.activeSelf)
                     pSys.gameObject.SetActive(true);
-                // This ratio > 0.5 check runs in each of the three passes, so the RainSheets state
-                // follows whichever active system is handled last.
-                if (ratio > 0.5f)// above 0.5, both sheets and rain are active; otherwise, only the rain
+                // Only the rain's ratio decides the sheets.
+                if (pSys == Rain && ratio > 0.5f)// above 0.5, both sheets and rain are active; otherwise, only the rain
                 {
                     if (!RainSheets.gameObject.activeSelf)
                         RainSheets.gameObject.SetActive(true);
                 }
-                else if (RainSheets.gameObject.activeSelf)
+                else if (pSys == Rain && RainSheets.gameObject.activeSelf)
                     RainSheets.gameObject.SetActive(false);
                 pSys.Simulate(pSys.duration * 0.5f, true, true);
                 pSys.Play(true); // continue
@@ -493,10 +492,7 @@ public class TimeWeatherManager : MonoBehaviour
     {
         // select the one with the least # plays
         Vector3 lightningVec = pos - transform.position;
-        // The dot product uses the raw, unnormalized offset, so the ±0.8 limits are in world units
-        // along the camera's right axis. Almost any bolt off the centre line therefore counts as
-        // left or right.
-        float sideVal = Vector3.Dot(Camera.main.transform.right, lightningVec); // positive means right
+        float sideVal = Vector3.Dot(Camera.main.transform.right, lightningVec.normalized); // positive means right
         int sideIdx = sideVal > 0.8f ? 1 : sideVal < -0.8f ? -1 : 0;
         // Example: a bolt 2500 units away falls in band 1.
         int distIdx = distance < 1000f ? 0 : distance < 3000f ? 1 : 2; // under 1000, 1000-3000, 3000 and above

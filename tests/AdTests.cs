@@ -38,7 +38,7 @@ public class AdTests : GameTest
                 Assert.Equal(new[] { "event: External Advertisement | AdShown | Screen: 1" }, Analytics.gua.Hits);
                 Assert.Contains("AdMob: interstitial requested", log);
             }
-            if (start == 5) break;
+            // Play 5 has no new ad loaded: the flight starts at once.
             Assert.Contains("[InGame]", screen);
             Do("click Pause", "click MainMenu", "wait 2");
         }

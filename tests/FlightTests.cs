@@ -103,6 +103,8 @@ public class FlightTests : GameTest
         string screen = Do("wait 4");
         Assert.Contains("[RouteSummaryMenu]\n  Title: Route 01 Summary\n  Result: [FFB400]Crashed! The gear was up on touchdown.", screen);
         Assert.DoesNotContain("Star1", screen);
+        // Time and average speed stop at the crash.
+        Assert.Matches(@"Values: 00:00:0[56] \| 0\.2 km \| 1[12]\d km/h \| 0 / 3", screen);
         Assert.Contains("(Continue) disabled", screen);
         Assert.False(PlayerPrefs.HasKey("Route1"));
     }

@@ -172,5 +172,7 @@ public class MenuTests : GameTest
         Assert.DoesNotContain("ArrowCheckpoint", screen);
         Assert.Contains(Aircraft.transform.position.x, new[] { 0f, 300f, -300f });
         Assert.Contains("Title: Route Free Paused", Do("click Pause"));
+        // The first play after it still opens route 1 with its tutorial.
+        Assert.Contains("Text: Welcome!", Do("click MainMenu", "wait 2", "click Play", "click StartFlight", "wait 2"));
     }
 }

@@ -44,6 +44,15 @@ public class WorldTests : GameTest
         AudioSource rain = Useful.FindSoundSourceByClip(Tw.RainSoundClip);
         Assert.True(rain.isPlaying && rain.loop);
         Assert.Equal(0.2f * 0.5f, rain.volume, 4);
+        // Only the rain's ratio decides the sheets, whatever snow or lightning come after it.
+        Tw.TimeWeatherPresets.Find(p => p.UniqueId == 3).Lightning = 1;
+        Tw.ApplyPreset(3, Vector3.zero);
+        Assert.False(Tw.RainSheets.gameObject.activeSelf);
+        TW.Preset stormy = Tw.TimeWeatherPresets.Find(p => p.UniqueId == 14);
+        stormy.Snow = 0.3f;
+        stormy.Lightning = -1;
+        Tw.ApplyPreset(14, Vector3.zero);
+        Assert.True(Tw.RainSheets.gameObject.activeSelf);
 
         StartRoute(3);
         Assert.Null(Useful.FindSoundSourceByClip(Tw.RainSoundClip));
@@ -244,8 +253,10 @@ public class WorldTests : GameTest
         Assert.Equal("Thunder2 1 0", heard(Bolt(up * 5000)));
         Assert.Equal("Thunder1 0.75 0", heard(Bolt(up * 5000)));
         Assert.Equal("Thunder1 1 0", heard(Bolt(up * 2000)));
-        Assert.Equal("Thunder0 1 0.25", heard(Bolt(up * 500 + right * 100)));
-        Assert.Equal("Thunder0 1 -0.25", heard(Bolt(up * 500 - right * 100)));
+        // The side goes by direction: 100 m off the centre line at 500 m is still ahead.
+        Assert.Equal("Thunder0 1 0", heard(Bolt(up * 500 + right * 100)));
+        Assert.Equal("Thunder0 1 0.25", heard(Bolt(up * 100 + right * 500)));
+        Assert.Equal("Thunder0 1 -0.25", heard(Bolt(up * 100 - right * 500)));
     }
 
     [Fact]
