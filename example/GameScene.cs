@@ -115,6 +115,7 @@ public class GameScene
         var follow = MainCamera.AddComponent<SmoothFollow>();
         MainCamera.AddComponent<RealDTUpdate>();
         MainCamera.AddComponent<AudioListener>();
+        MainCamera.AddComponent<CaptureCamera>();
         GameObject uiCamera = Obj("UI Camera");
         uiCamera.layer = UILayer;
         Camera uiCam = uiCamera.AddComponent<Camera>();
@@ -218,9 +219,10 @@ public class GameScene
         GameObject strikeObj = Obj("LightningStrike", w);
         LightningStrike strike = strikeObj.AddComponent<LightningStrike>();
         strike.Quad = Rend(Obj("Quad", strikeObj.transform), Mat("Lightning"));
+        // The strike turns its +z to the camera, so the quads stand on the far side of the aircraft.
         strike.QuadPositions = new Transform[4];
         for (int i = 0; i < 4; i++)
-            strike.QuadPositions[i] = Obj("QuadPos" + i, strikeObj.transform, new Vector3(i % 2 == 0 ? -40f : 40f, i < 2 ? 30f : 60f, 150f)).transform;
+            strike.QuadPositions[i] = Obj("QuadPos" + i, strikeObj.transform, new Vector3(i % 2 == 0 ? -40f : 40f, i < 2 ? 30f : 60f, -150f)).transform;
         // In km/h: the aircraft's cruise speed draws strikes.
         strike.SpeedStrikeMin = 150f;
         strike.SpeedStrikeMax = 250f;
@@ -248,8 +250,9 @@ public class GameScene
         Tunnel = Obj("Cave", null, new Vector3(300f, 2f, 900f));
         Tunnel.layer = IgnoreRaycastLayer;
         TunnelCave cave = Tunnel.AddComponent<TunnelCave>();
-        GameObject entrance = Obj("CaveEntrance", Tunnel.transform, new Vector3(0f, 20f, -150f));
-        cave.EntrancesPOW = new Collider[] { Box(entrance, Vector3.zero, new Vector3(80f, 60f, 100f), true) };
+        // The entrance view reaches the first dimming point, so the aircraft is inside before it leaves the view.
+        GameObject entrance = Obj("CaveEntrance", Tunnel.transform, new Vector3(0f, 20f, -100f));
+        cave.EntrancesPOW = new Collider[] { Box(entrance, Vector3.zero, new Vector3(80f, 60f, 200f), true) };
         float[] dims = { 0f, 0.6f, 0.8f, 0f };
         cave.DimmingPoints = new TunnelCave.DimmingPoint[dims.Length];
         for (int i = 0; i < dims.Length; i++)
@@ -492,13 +495,14 @@ public class GameScene
         rm.CheckpointClip = Clip("Checkpoint", 1f);
         rm.CheckpointMissedClip = Clip("CheckpointMissed", 1f);
         rm.LandedClip = Clip("Landed", 2f);
-        rm.CheckpointsRadius = 30f;
+        // Checkpoints sit higher above the runway than this, so only flying through collects them.
+        rm.CheckpointsRadius = 20f;
         var checkpointMat = Mat("Checkpoint");
         var areaMat = Mat("LandingArea");
         rm.Routes = new[]
         {
             Route(routesObj.transform, "Route01", 1, 0f, new[] { new Vector3(0f, 30f, 600f), new Vector3(0f, 40f, 1200f), new Vector3(0f, 30f, 1800f) }, checkpointMat, areaMat),
-            Route(routesObj.transform, "Route02", 14, 300f, new[] { new Vector3(300f, 22f, 700f), new Vector3(300f, 30f, 1500f) }, checkpointMat, areaMat),
+            Route(routesObj.transform, "Route02", 14, 300f, new[] { new Vector3(300f, 30f, 700f), new Vector3(300f, 30f, 1500f) }, checkpointMat, areaMat),
             Route(routesObj.transform, "Route03", 12, -300f, new[] { new Vector3(-300f, 30f, 800f), new Vector3(-300f, 40f, 1600f) }, checkpointMat, areaMat),
         };
     }

@@ -78,6 +78,13 @@ public class FlightTests : GameTest
         // Climbing on, the aircraft passes high over the first checkpoint.
         Assert.True(WaitFor("Message: Checkpoint Missed!", 20f));
         Assert.Equal(1, Scene.RoutesManager.CrtCheckpoint);
+
+        // Taxied down the runway to the landing area, the aircraft passes under every checkpoint.
+        Load();
+        string screen = Do("click Play", "click StartFlight", "wait 2", "click TutorialContinue", "hold W", "wait 2", "release W", "wait 42",
+            "hold S", "wait 2", "release S", "press B", "wait 20");
+        Assert.Contains("Result: Route Completed Successfully!", screen);
+        Assert.Contains("| 0 / 3", screen);
     }
 
     [Fact]

@@ -112,7 +112,12 @@ public class WorldTests : GameTest
         Assert.DoesNotContain("SpeedDial", screen);
         Assert.Equal("Thunder0", Sky.FindChild("Thunder").GetComponent<AudioSource>().clip.name);
         var shown = new HashSet<Vector3>();
-        for (int i = 0; i < 20 && strike.Quad.enabled; i++, Do("wait 0.02")) shown.Add(strike.Quad.transform.localPosition);
+        Transform cam = Camera.main.transform;
+        for (int i = 0; i < 20 && strike.Quad.enabled; i++, Do("wait 0.02"))
+        {
+            shown.Add(strike.Quad.transform.localPosition);
+            Assert.True(Vector3.Dot(strike.Quad.transform.position - cam.position, cam.forward) > 100f);
+        }
         Assert.False(strike.Quad.enabled);
         Assert.True(shown.Count > 1);
         Assert.Subset(new HashSet<Vector3>(strike.QuadPositions.Select(p => p.localPosition)), shown);
@@ -131,20 +136,33 @@ public class WorldTests : GameTest
         GameObject interior = Scene.Tunnel.transform.FindChild("CaveInterior").gameObject;
         Assert.False(interior.activeSelf);
 
-        Aircraft.transform.position = new Vector3(300, 22, 1000); // at DimPoint1, facing +z
-        Do("send Cessna OnTriggerEnter CaveEntrance");
-        Assert.True(interior.activeSelf);
-        Do("send Cessna OnTriggerEnter DimPoint0", "send Cessna OnTriggerEnter DimPoint1", "send Cessna OnTriggerExit CaveEntrance");
+        // Flown in facing +z to DimPoint1: the entrance view, DimPoint0, out of the view, out of DimPoint0, DimPoint1.
+        FlyThroughCave(650, 1000);
         Assert.True(interior.activeSelf);
         Assert.Equal(0.1f * 0.1f, rain.volume, 4);
         Assert.True(Tw.LightningStrike.Suspended && lighting.SpotLight.enabled);
         Assert.Equal(0.4f, body.color.r, 3);
 
-        Aircraft.transform.position = new Vector3(300, 22, 1250);
-        Do("send Cessna OnTriggerEnter DimPoint3", "send Cessna OnTriggerExit DimPoint3");
+        FlyThroughCave(1000, 1250);
         Assert.Equal(0.1f, rain.volume, 4);
         Assert.False(Tw.LightningStrike.Suspended || lighting.SpotLight.enabled);
         Assert.True(Color.white == body.color);
+    }
+
+    // Moves the aircraft along the cave's axis and sends the trigger messages that the engine would as
+    // its position enters and leaves the cave's trigger boxes.
+    void FlyThroughCave(float fromZ, float toZ)
+    {
+        BoxCollider[] triggers = Scene.Tunnel.GetComponentsInChildren<BoxCollider>();
+        Func<float, Collider, bool> within = (z, c) => c.bounds.SqrDistance(new Vector3(300, 22, z)) == 0;
+        for (float z = fromZ + 1; z <= toZ; z++)
+        {
+            Aircraft.transform.position = new Vector3(300, 22, z);
+            foreach (BoxCollider c in triggers)
+                if (within(z, c) != within(z - 1, c))
+                    Do("send Cessna " + (within(z, c) ? "OnTriggerEnter " : "OnTriggerExit ") + c.name);
+        }
+        Do("wait 0.02");
     }
 
     [Fact]
@@ -181,6 +199,10 @@ public class WorldTests : GameTest
     [Fact]
     public void CaptureCameraShootsOnCAndRestoresLightsOnV()
     {
+        // The game's camera shoots on C and leaves the weather's lighting alone.
+        Assert.Contains("Screen Captured", Log(() => Do("press C")));
+        Assert.True(Tw.MainLight.enabled);
+
         Engine.Reset();
         Light main = null, aux = null;
         Engine.Load(() =>
