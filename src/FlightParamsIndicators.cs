@@ -59,6 +59,7 @@ public class FlightParamsIndicators : MonoBehaviour
 	private Color defaultCamTrackLabelColor;
 	private float miniMapIslandsOriginalSize;
 	private float miniMapIconAircraftOriginalSize;
+	private float lightningTimeLeft;
 
 	public UISprite m_gearSwitch;
 	public UISprite m_airBrakes;
@@ -414,8 +415,9 @@ public class FlightParamsIndicators : MonoBehaviour
 			initialAlpha[i] = widgets [i].alpha;
 		}
 
-		while (timeDisableEffect > 0.0f) {
-			timeDisableEffect -= Time.deltaTime;
+		lightningTimeLeft = timeDisableEffect;
+		while (lightningTimeLeft > 0.0f) {
+			lightningTimeLeft -= Time.deltaTime;
 			// Flicker runs at 10 cycles per second, blanking each widget for half of every cycle.
 			flickerAnim = (flickerAnim + Time.deltaTime * 10.0f) % 1.0f;
 			for (int i = numWidget - 1; i >= 0; --i) {
@@ -458,6 +460,10 @@ public class FlightParamsIndicators : MonoBehaviour
 	// Event handler
 	void OnLightningStrike (float timeDisableEffect)
 	{
-		StartCoroutine (LightningStrike (timeDisableEffect));
+		// A strike during the flicker extends it, so the alphas and the failure are restored once.
+		if (lightningTimeLeft > 0.0f)
+			lightningTimeLeft = timeDisableEffect;
+		else
+			StartCoroutine (LightningStrike (timeDisableEffect));
 	}
 }

@@ -25,7 +25,9 @@ public class FlightRoute : MonoBehaviour
 
 	void Awake ()
 	{
-		// Ids above 3 skip one entry, so id 4 maps to "Rain" as id 3 does.
-		BriefingText = m_weatherTypes[TimeWeatherId>3 ? TimeWeatherId-1 : TimeWeatherId];
+		// Ids above 3 skip one entry, so id 4 maps to "Rain" as id 3 does. An authored briefing is
+		// kept for the manager to complete.
+		if (string.IsNullOrEmpty(BriefingText))
+			BriefingText = m_weatherTypes[TimeWeatherId>3 ? TimeWeatherId-1 : TimeWeatherId];
 	}
 }

@@ -192,9 +192,8 @@ public class FlightRoutesManager : MonoBehaviour
 
 	public int GetCheckpointsRemaining()
 	{
-		// Zero is treated like the flags here, so before the first checkpoint is flown this
-		// reports 0 rather than the full count.
-		if ((crtCheckpoint <= 0) || (checkpoints==null))
+		// The negative flags report 0; before the first checkpoint is flown this is the full count.
+		if ((crtCheckpoint < 0) || (checkpoints==null))
 			return 0;
 		return checkpoints.Length-crtCheckpoint;
 	}
@@ -418,8 +417,9 @@ public class FlightRoutesManager : MonoBehaviour
 			crtCheckpoint = FlagNoCheckpoints;
 		}
 
-		// The landing area is revealed as soon as the first checkpoint is passed or missed.
-		if (crtCheckpoint == 1)
+		// The landing area is revealed as soon as the first checkpoint is passed or missed, also
+		// when it is the only one.
+		if ((crtCheckpoint == 1) || (crtCheckpoint == FlagNoCheckpoints))
 			landingArea.ShowHide(true);
 	}
 }

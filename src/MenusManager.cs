@@ -484,7 +484,7 @@ public class MenusManager : MonoBehaviour
 
         if (WaterFollow != null)
         {
-            WaterFollow.Reset();
+            WaterFollow.ResetPosition();
         }
     }
 

@@ -73,10 +73,11 @@ public class TreeManager : MonoBehaviour
         m_vertices.Add(new Vector3(x + 1 * size, y, 0));
         m_vertices.Add(new Vector3(x, y, 0));
 
-        m_normals.Add(new Vector3(x, y - 1, 0));
-        m_normals.Add(new Vector3(x + 1, y - 1, 0));
-        m_normals.Add(new Vector3(x + 1, y, 0));
-        m_normals.Add(new Vector3(x, y, 0));
+        // The quad lies in the xy plane and its triangles' winding faces +z.
+        m_normals.Add(Vector3.forward);
+        m_normals.Add(Vector3.forward);
+        m_normals.Add(Vector3.forward);
+        m_normals.Add(Vector3.forward);
 
         // Each tree adds four vertices, so indices are offset by m_treeCount*4; the third tree
         // uses 8 to 11.

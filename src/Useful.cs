@@ -208,6 +208,7 @@ public static class Useful
 	public static void ChangeSoundMasterVolume(float volume)
 	{
 		SoundMasterVolume = volume;
+		soundData.RemoveAll(delegate (SoundData data) { return data.Source == null; });
 		// Music entries are left to the music master.
 		foreach (SoundData data in soundData)
 		{
@@ -219,6 +220,7 @@ public static class Useful
 	public static void ChangeMusicMasterVolume(float volume)
 	{
 		MusicMasterVolume = volume;
+		soundData.RemoveAll(delegate (SoundData data) { return data.Source == null; });
 		foreach (SoundData data in soundData)
 		{
 			if (!data.IsMusic) continue;

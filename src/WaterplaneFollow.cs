@@ -37,7 +37,7 @@ public class WaterplaneFollow : MonoBehaviour
         }
 	}
 
-    public void Reset()
+    public void ResetPosition()
     {
         transform.position = initialPosition;
     }

@@ -69,6 +69,15 @@ public class FlightTests : GameTest
         Assert.True(marker.enabled);
         Assert.True(ring2.enabled);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)), s => ((AudioSource)s).clip == Scene.RoutesManager.CheckpointClip && ((AudioSource)s).isPlaying);
+
+        // On a route with one checkpoint, the landing area shows once it is passed.
+        Transform route = Load().RoutesManager.Routes[0].transform;
+        route.FindChild("Checkpoint2").gameObject.SetActive(false);
+        route.FindChild("Checkpoint3").gameObject.SetActive(false);
+        Do("click Play", "click StartFlight", "wait 2");
+        Do(session[3..17]);
+        Assert.True(WaitFor("Message: Checkpoint Collected!", 15f));
+        Assert.True(route.FindChild("LandingArea/Marker").GetComponent<Renderer>().enabled);
     }
 
     [Fact]

@@ -70,8 +70,8 @@ public class MenuTests : GameTest
     public void FirstPlayOpensRoute1BriefingThenPlayOpensTheLevelList()
     {
         string screen = Do("click Play");
-        Assert.Contains("[RouteBriefingMenu]\n  Title: Route 01\n  Info: Sun |  | In this session", screen);
-        Assert.Contains("Weather type : Sun", screen);
+        Assert.Contains("[RouteBriefingMenu]\n  Title: Route 01\n  Info: In this session", screen);
+        Assert.Contains("plane. |  | Weather type : Sun\n", screen);
         Assert.Equal(0, PlayerPrefs.GetInt("Route0", -1));
 
         PlayerPrefs.SetInt("Route0", 2);

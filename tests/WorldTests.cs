@@ -124,6 +124,16 @@ public class WorldTests : GameTest
         screen = Do("wait 3");
         Assert.Contains("Warning: SYSTEM RESTORED", screen);
         Assert.Contains("SpeedDial <Dial>", screen);
+
+        // A strike during the flicker extends it, and the dial comes back when it ends.
+        strike.enabled = false;
+        strike.StrikeReceivers[0].SendMessage(3f);
+        Do("wait 1.02");
+        strike.StrikeReceivers[0].SendMessage(3f);
+        Do("wait 2.5");
+        Assert.True(Aircraft.SystemFailure);
+        Assert.Contains("SpeedDial <Dial>", Do("wait 1"));
+        Assert.False(Aircraft.SystemFailure);
     }
 
     [Fact]
@@ -230,6 +240,8 @@ public class WorldTests : GameTest
         Mesh mesh = Scene.Trees.GetComponent<MeshFilter>().mesh;
         Assert.Equal(4, mesh.vertices.Length);
         Assert.Equal(new[] { 0, 1, 3, 1, 2, 3 }, mesh.triangles);
+        Vector3 face = Vector3.Cross(mesh.vertices[1] - mesh.vertices[0], mesh.vertices[3] - mesh.vertices[0]).normalized;
+        Assert.All(mesh.normals, n => Assert.True(n == face));
     }
 
     [Fact]
