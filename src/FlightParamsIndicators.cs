@@ -329,7 +329,7 @@ public class FlightParamsIndicators : MonoBehaviour
 			float zPrime = Mathf.Sign (pos.z);
 			
 			///// Check overflow /////
-			float aspectRatio = (float)Screen.width / (float)Screen.height;
+			float aspectRatio = (float)Screen.width / Screen.height;
 			// NGUI layout is measured in the first root's manual height, so screen pixels are not
 			// used for the arrow position.
 			float resolutionHalfh = UIRoot.list [0].manualHeight * 0.5f;

@@ -39,7 +39,7 @@ public class LevelButton : MonoBehaviour
 		else
 		{
 			button.isEnabled = true;
-			Lock.gameObject.SetActive(false);;
+			Lock.gameObject.SetActive(false);
 			LevelNumber.gameObject.SetActive(true);
 			Star1.gameObject.SetActive(true);
 			Star2.gameObject.SetActive(true);

@@ -251,7 +251,7 @@ public class MenusManager : MonoBehaviour
             TerrainBumpmapCheckbox.isChecked = PlayerPrefs.GetInt(TerrainBumpmapKey) > 0;
             // The stored level is an integer from 1 to NumTerrainQualityLevels; the slider holds
             // it as a fraction. With 4 levels, level 3 gives 0.75.
-            TerrainQualitySlider.sliderValue = (float)PlayerPrefs.GetInt(TerrainQualityKey, NumTerrainQualityLevels) / (float)NumTerrainQualityLevels;
+            TerrainQualitySlider.sliderValue = (float)PlayerPrefs.GetInt(TerrainQualityKey, NumTerrainQualityLevels) / NumTerrainQualityLevels;
         }
         else
         {
@@ -285,7 +285,7 @@ public class MenusManager : MonoBehaviour
             FrameRateLimitCheckbox.isChecked = defaults.LimitFrameRateAt40;
             ShadowsCheckbox.isChecked = defaults.Shadows;
             TerrainBumpmapCheckbox.isChecked = defaults.TerrainBumpmap;
-            TerrainQualitySlider.sliderValue = (float)defaults.TerrainQualityLevel / (float)NumTerrainQualityLevels;
+            TerrainQualitySlider.sliderValue = (float)defaults.TerrainQualityLevel / NumTerrainQualityLevels;
         }
 
         OnFrameRateLimitChecked(FrameRateLimitCheckbox.isChecked);
@@ -828,7 +828,7 @@ public class MenusManager : MonoBehaviour
 
     void OnStartFlight()
     {
-        AdManager adManager = FindObjectOfType<AdManager>() as AdManager;
+        AdManager adManager = FindObjectOfType<AdManager>();
         if (adManager != null)
         {
             adManager.ShowAd(PrepareStartFlight);

@@ -6,7 +6,7 @@ public class Thunder : MonoBehaviour {
     public void SetSound(TimeWeatherManager.ThunderSound thunderSound, int dist, int side) {
         audioSource = Useful.AddSoundEffect(gameObject, thunderSound.Clip,
             false,
-            thunderSound.Volume * (1f - 0.25f * (float) (dist - thunderSound.Dist)),
+            thunderSound.Volume * (1f - 0.25f * (dist - thunderSound.Dist)),
             1f - 0.25f * (dist - thunderSound.Dist),
             false,
             0.25f * (side - thunderSound.Side),
