@@ -237,9 +237,8 @@ public class FlightParamsIndicators : MonoBehaviour
 				GearLabel.color = defaultGearLabelColor;
 			}
 			else {
-				Color copy;
-				GearLabel.color = copy = WarningColor;
-				GearButtonLabel.color = copy;
+				GearLabel.color = WarningColor;
+				GearButtonLabel.color = WarningColor;
 				
 			}
 		}
@@ -248,9 +247,8 @@ public class FlightParamsIndicators : MonoBehaviour
 			GearLabel.color = defaultGearLabelColor;
 		}
 		if (aircraft.AirBrakes && warningAnim > 0.5f) {
-			Color copy;
-			BrakesLabel.color = copy = WarningColor;
-			BrakesButtonLabel.color = copy;
+			BrakesLabel.color = WarningColor;
+			BrakesButtonLabel.color = WarningColor;
 		}
 		else {
 			BrakesButtonLabel.color = defaultBrakesButtonColor;

@@ -1095,8 +1095,7 @@ public class MenusManager : MonoBehaviour
             // The current terrain quality level is reused so that only the bump or diffuse variant
             // changes.
             var splats = PlayerPrefs.GetInt(TerrainQualityKey, NumTerrainQualityLevels);
-            var bump = checkedVal;
-            LoadAndSetNewMaterials(splats, bump);
+            LoadAndSetNewMaterials(splats, checkedVal);
         }
 
         PlayerPrefs.SetInt(TerrainBumpmapKey, checkedVal ? 1 : 0);
