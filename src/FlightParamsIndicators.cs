@@ -125,7 +125,7 @@ public class FlightParamsIndicators : MonoBehaviour
 		CrtTutorial.ReceiveCheckpointChange (newCheckpoint);
 		// Values below -1 mean the route is over, so the landing or crash result replaces the
 		// checkpoint text.
-		if (newCheckpoint >= -1) {
+		if (newCheckpoint >= FlightRoutesManager.FlagNoCheckpoints) {
 			MessageLabel.text = collected ? "Checkpoint Collected!" : "Checkpoint Missed!";
 
 			// remainingCheckpoints keeps its default -1 when not passed, which falls through to

@@ -928,7 +928,7 @@ public class MenusManager : MonoBehaviour
 
     void OnLanded(bool success)
     {
-        inGameIndicators.NewCheckpoint(success, -2, null, -1);
+        inGameIndicators.NewCheckpoint(success, FlightRoutesManager.FlagLanded, null, -1);
     }
 
     void OnRouteEnded(FlightRoutesManager.Result result)
