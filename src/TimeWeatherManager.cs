@@ -56,7 +56,7 @@ public class TimeWeatherManager : MonoBehaviour
     private float flashLightningTimer;
     private float coolOffTimerThunder;
     private bool insideStructure;
-    private float f1, f2, f3, f4, f5; // fogExp, fogAlphaTopClose, fogAlphaTopFar, fogAlphaBottomClose, fogAlphaBottomFar
+    private float lastFogExp, lastFogAlphaTopClose, lastFogAlphaTopFar, lastFogAlphaBottomClose, lastFogAlphaBottomFar;
     [Serializable]
     public class Preset
     {
@@ -137,7 +137,7 @@ public class TimeWeatherManager : MonoBehaviour
             }
             // Caches the fog inputs that Update compares against in the editor, so the fog meshes
             // are rebuilt only when one of these five values changes.
-            f1 = FogExp; f2 = FogAlphaTopClose; f3 = FogAlphaTopFar; f4 = FogAlphaBottomClose; f5 = FogAlphaBottomFar;
+            lastFogExp = FogExp; lastFogAlphaTopClose = FogAlphaTopClose; lastFogAlphaTopFar = FogAlphaTopFar; lastFogAlphaBottomClose = FogAlphaBottomClose; lastFogAlphaBottomFar = FogAlphaBottomFar;
         }
     }
     public void OnCameraMove(Camera camera)
@@ -425,7 +425,7 @@ public class TimeWeatherManager : MonoBehaviour
         // update the domefog/skydome parameters if changed from inspector
         // repeated 'is game editor' checks cost very little CPU
         if (Application.isEditor)
-            if(f1 != FogExp || f2 != FogAlphaTopClose || f3 != FogAlphaTopFar || f4 != FogAlphaBottomClose || f5 != FogAlphaBottomFar)
+            if(lastFogExp != FogExp || lastFogAlphaTopClose != FogAlphaTopClose || lastFogAlphaTopFar != FogAlphaTopFar || lastFogAlphaBottomClose != FogAlphaBottomClose || lastFogAlphaBottomFar != FogAlphaBottomFar)
                 Reset(false, true);
         // flash lightning & light reset-restore
         if (crtPreset == null)
@@ -499,15 +499,15 @@ public class TimeWeatherManager : MonoBehaviour
         // The first ThunderSound is always taken. Later ones replace it only if their Dist does
         // not exceed the distance band and their NumPlays is no greater, so on a tie the later
         // entry wins and play counts spread across clips.
-        int idxMin = int.MaxValue; ThunderSound thunderSound = null;
+        int minNumPlays = int.MaxValue; ThunderSound thunderSound = null;
         foreach (ThunderSound t in ThunderSounds)
         {
             if (thunderSound != null && distIdx < t.Dist)
                 continue;
-            if (idxMin < t.NumPlays)
+            if (minNumPlays < t.NumPlays)
                 continue;
             thunderSound = t;
-            idxMin = t.NumPlays;
+            minNumPlays = t.NumPlays;
         }
         if (thunderSound != null)
         {
