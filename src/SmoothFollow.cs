@@ -110,30 +110,30 @@ public class SmoothFollow : MonoBehaviour {
         float dt = Time.deltaTime;
 
         // Early Update Rotation
-        float currentRotationAngle = Target.eulerAngles.y;
-        float currentHeight = Target.position.y + Height;
+        float wantedRotationAngle = Target.eulerAngles.y;
+        float wantedHeight = Target.position.y + Height;
 
         // Apply Movements
-        float wantedRotationAngle = transform.eulerAngles.y;
-        float wantElevationAngle = transform.position.y;
+        float currentRotationAngle = transform.eulerAngles.y;
+        float currentHeight = transform.position.y;
 
         if (SmoothVersion == 0) {
-            wantedRotationAngle = Mathf.LerpAngle(
-                wantedRotationAngle, currentRotationAngle, RotationLerp * dt * 60f);
+            currentRotationAngle = Mathf.LerpAngle(
+                currentRotationAngle, wantedRotationAngle, RotationLerp * dt * 60f);
 
-            wantElevationAngle = Mathf.Lerp(
-                wantElevationAngle, currentHeight, HeightLerp * dt * 60f);
+            currentHeight = Mathf.Lerp(
+                currentHeight, wantedHeight, HeightLerp * dt * 60f);
 
         } else {
-            wantedRotationAngle = Mathf.LerpAngle(
-                wantedRotationAngle, currentRotationAngle, 1f - Mathf.Pow(1f - RotationLerp, dt * 60f));
+            currentRotationAngle = Mathf.LerpAngle(
+                currentRotationAngle, wantedRotationAngle, 1f - Mathf.Pow(1f - RotationLerp, dt * 60f));
 
-            wantElevationAngle = Mathf.Lerp(
-                wantElevationAngle, currentHeight, 1f - Mathf.Pow(1f - HeightLerp, dt * 60f));
+            currentHeight = Mathf.Lerp(
+                currentHeight, wantedHeight, 1f - Mathf.Pow(1f - HeightLerp, dt * 60f));
         }
 
         // Apply
-        Quaternion currentRotation = Quaternion.Euler(0, wantedRotationAngle, 0);
+        Quaternion currentRotation = Quaternion.Euler(0, currentRotationAngle, 0);
 
         transform.position = Target.position;
         transform.position -= currentRotation * Vector3.forward * Distance;
@@ -141,7 +141,7 @@ public class SmoothFollow : MonoBehaviour {
         // Height is set apart from the orbit offset, so climbing is smoothed separately from
         // turning.
         Vector3 tempPos = transform.position;
-        tempPos.y = wantElevationAngle;
+        tempPos.y = currentHeight;
         transform.position = tempPos;
     }
 
