@@ -202,9 +202,9 @@ public class FlightParamsIndicators : MonoBehaviour
 			// Fade curve: alpha stays near 1 for most of the countdown, then drops fast. With
 			// TimeDisplayMessage 2.5, alpha is 1 until the timer falls below 2.5 and reaches 0 at
 			// zero; a long message first holds full alpha for almost its whole duration.
-			float copyAnim = Mathf.Pow (1.0f - Mathf.InverseLerp(0.0f, TimeDisplayMessage, messageTimer), 5.0f);
+			float fadeAnim = Mathf.Pow (1.0f - Mathf.InverseLerp(0.0f, TimeDisplayMessage, messageTimer), 5.0f);
 			var color = MessageLabel.color;
-			color.a = 1.0f - copyAnim;
+			color.a = 1.0f - fadeAnim;
 			MessageLabel.color = color;
 		}
 	}
@@ -269,12 +269,12 @@ public class FlightParamsIndicators : MonoBehaviour
 	{
 		// ForwardSpeed is taken as m/s; 3.6 converts to km/h.
 		float kmphSpeed = aircraft.ForwardSpeed * 3.6f;
-		Vector3 copy = SpeedIndicator.localEulerAngles;
+		Vector3 eulers = SpeedIndicator.localEulerAngles;
 		// Maps 0 to DialMaxSpeed km/h linearly between the two needle angles; speeds above the
 		// maximum hold the needle at the end stop.
-		copy.z = IndicatorAngleZeroSpeed +
+		eulers.z = IndicatorAngleZeroSpeed +
 			Mathf.Clamp01 (kmphSpeed / DialMaxSpeed) * (IndicatorAngleMaxSpeed - IndicatorAngleZeroSpeed);
-		SpeedIndicator.localEulerAngles = copy;
+		SpeedIndicator.localEulerAngles = eulers;
 	}
 
 	void MiniMapUpdate ()
@@ -370,11 +370,11 @@ public class FlightParamsIndicators : MonoBehaviour
 				Useful.ChangeTransformLocalPos (ArrowCheckpoint.transform, Useful.ElemName.XY, newX, newY);
 			}
 			
-			Vector3 a = ArrowCheckpoint.transform.localEulerAngles;
+			Vector3 eulers = ArrowCheckpoint.transform.localEulerAngles;
 			// Rotates the arrow to point from screen centre toward the target, with the sign
 			// giving left or right turn.
-			a.z = -Vector2.Angle (Vector2.up, new Vector2 (zPrime * newX, zPrime * newY)) * Mathf.Sign (zPrime * newX);
-			ArrowCheckpoint.transform.localEulerAngles = a;
+			eulers.z = -Vector2.Angle (Vector2.up, new Vector2 (zPrime * newX, zPrime * newY)) * Mathf.Sign (zPrime * newX);
+			ArrowCheckpoint.transform.localEulerAngles = eulers;
 
 			if (!ArrowCheckpoint.enabled) {
 				ArrowCheckpoint.enabled = true;
