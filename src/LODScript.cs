@@ -34,12 +34,12 @@ public class LODScript : MonoBehaviour
 		
 		// Holds a squared distance; -1 marks "none yet", and with no locators it stays -1 so the
 		// distance test passes.
-		float minDist = -1;
+		float minDistSq = -1;
 		foreach (Transform locator in Locators)
 		{
 			float crtDistSq = (locator.position-camPos).sqrMagnitude;
-			if ((minDist < 0) || (minDist > crtDistSq))
-				minDist = crtDistSq;
+			if ((minDistSq < 0) || (minDistSq > crtDistSq))
+				minDistSq = crtDistSq;
 		}
 		
 		bool showHQ = true;
@@ -56,7 +56,7 @@ public class LODScript : MonoBehaviour
 			}
 		}
 
-		if ((minDist < distTransitionSq) && showHQ)
+		if ((minDistSq < distTransitionSq) && showHQ)
 		{
 			// Objects are toggled only on change, so SetActive is not called every frame.
 			if (!ObjectHQ.activeSelf)
