@@ -728,19 +728,13 @@ public class MenusManager : MonoBehaviour
 
         for (int i = savedWarningReceivers.Length - 1; i >= 0; --i)
         {
-            // EventReceivers is read, changed and written back into the array. This suggests a
-            // value type, where editing the array element in place through a copy would be lost.
-            Useful.EventReceivers evReceiver = aircraft.WarningReceivers[i];
-            evReceiver.ReceiverObject = savedWarningReceivers[i];
-            aircraft.WarningReceivers[i] = evReceiver;
+            aircraft.WarningReceivers[i].ReceiverObject = savedWarningReceivers[i];
         }
 
         aircraftSpecLight = newAircraftObj.GetComponent(typeof(AircraftSpecialLighting)) as AircraftSpecialLighting;
         for (int i = savedTunnelReceivers.Length - 1; i >= 0; --i)
         {
-            Useful.EventReceivers evReceiver = aircraftSpecLight.TunnelEventReceivers[i];
-            evReceiver.ReceiverObject = savedTunnelReceivers[i];
-            aircraftSpecLight.TunnelEventReceivers[i] = evReceiver;
+            aircraftSpecLight.TunnelEventReceivers[i].ReceiverObject = savedTunnelReceivers[i];
         }
 
         aircraftInput = newAircraftObj.GetComponent(typeof(AircraftUserInput)) as AircraftUserInput;
